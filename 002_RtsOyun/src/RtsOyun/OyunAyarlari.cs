@@ -13,4 +13,6 @@ public class OyunAyarlari
     public int Muzik { get; set; } = 60;
     public int Efekt { get; set; } = 80;
     public string OyuncuAdi { get; set; } = "";
+    /// <summary>Oyun sunucusunun adresi (ws://...); boşsa maç bilgisayara karşıdır.</summary>
+    public string Sunucu { get; set; } = "";
 }
