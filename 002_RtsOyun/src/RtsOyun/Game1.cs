@@ -102,9 +102,10 @@ public class Game1 : Game
             SagTik(fare.Position.ToVector2());
         _oncekiFare = fare;
         Ilerle((float)gameTime.ElapsedGameTime.TotalSeconds);
-        Window.Title = $"KIZIL CEPHE - {Ayarlar.OyuncuAdi} ({_benim}) - birlik {Varliklar.Count(v => v.Takim == _benim)}"
+        var baslik = $"KIZIL CEPHE - {Ayarlar.OyuncuAdi} ({_benim}) - birlik {Varliklar.Count(v => v.Takim == _benim)}"
             + $" / rakip {Varliklar.Count(v => v.Takim != _benim)} - {Rapor.Sonuc}"
             + (Ag?.Koptu == true ? " - bağlantı yok: " + Ag.HataMetni : "");
+        if (baslik != Window.Title) Window.Title = baslik;
         base.Update(gameTime);
     }
 
