@@ -64,22 +64,24 @@ public class AgTestleri
     public void EmirlerAgdanGelipGider()
     {
         var adres = SunucuBaslat();
-        using var oyun = OyunTestleri.Oyun($$"""{"TamEkran":false,"Sunucu":"{{adres}}"}""");
-        Assert.True(SpinWait.SpinUntil(() => oyun.Ag.Bagli, 5000));
-        var rakip = new AgIstemci();
-        _ = rakip.Baglan(adres);
-        Assert.Equal("Mavi", (string)Al(rakip)["takim"]);
-        // Oyuncunun emri karşıya gider.
-        oyun.SolTik(oyun.Varliklar[0].Konum);
-        oyun.SagTik(new Vector2(100, 100));
-        Assert.Equal("git", (string)Al(rakip)["tur"]);
-        // Karşının emri onun birliğini yürütür; bilgisayar o tarafı oynamaz.
-        var birlik = oyun.Varliklar.First(v => v.Takim == Takim.Mavi);
-        var hedef = birlik.Konum - new Vector2(100, 0);
-        rakip.Gonder(new { tur = "git", no = birlik.No, x = hedef.X, y = hedef.Y });
-        for (int i = 0; i < 500 && birlik.Konum != hedef; i++) { oyun.Ilerle(1 / 60f); Thread.Sleep(5); }
-        Assert.Equal(hedef, birlik.Konum);
-        Assert.Equal("İnternet", oyun.Rapor.Mod);
-        rakip.Kapat();
+        OyunTestleri.Oyna($$"""{"TamEkran":false,"Sunucu":"{{adres}}"}""", oyun =>
+        {
+            Assert.True(SpinWait.SpinUntil(() => oyun.Ag.Bagli, 5000));
+            var rakip = new AgIstemci();
+            _ = rakip.Baglan(adres);
+            Assert.Equal("Mavi", (string)Al(rakip)["takim"]);
+            // Oyuncunun emri karşıya gider.
+            oyun.SolTik(oyun.Varliklar[0].Konum);
+            oyun.SagTik(new Vector2(100, 100));
+            Assert.Equal("git", (string)Al(rakip)["tur"]);
+            // Karşının emri onun birliğini yürütür; bilgisayar o tarafı oynamaz.
+            var birlik = oyun.Varliklar.First(v => v.Takim == Takim.Mavi);
+            var hedef = birlik.Konum - new Vector2(100, 0);
+            rakip.Gonder(new { tur = "git", no = birlik.No, x = hedef.X, y = hedef.Y });
+            for (int i = 0; i < 500 && birlik.Konum != hedef; i++) { oyun.Ilerle(1 / 60f); Thread.Sleep(5); }
+            Assert.Equal(hedef, birlik.Konum);
+            Assert.Equal("İnternet", oyun.Rapor.Mod);
+            rakip.Kapat();
+        });
     }
 }

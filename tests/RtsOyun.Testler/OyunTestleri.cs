@@ -1,6 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
+using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
 using System.Text.Json;
 using Xunit;
 
@@ -11,14 +13,32 @@ namespace RtsOyun.Testler;
 
 public class OyunTestleri
 {
+    // MonoGame ilk oyunun iş parçacığını arayüz iş parçacığı sayar: bütün oyunlar bu tek iş
+    // parçacığında koşar.
+    static readonly BlockingCollection<Action> Kuyruk = new();
+    static OyunTestleri() =>
+        new Thread(() => { foreach (var gorev in Kuyruk.GetConsumingEnumerable()) gorev(); }) { IsBackground = true }.Start();
+
     // Program gibi: çalışma klasöründeki ayarlar.json ile kurulur, ilk karesi çalışır.
-    internal static Game1 Oyun(string ayarlar)
+    internal static void Oyna(string ayarlar, Action<Game1> test)
     {
-        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("kizilcephe").FullName);
-        File.WriteAllText("ayarlar.json", ayarlar);
-        var oyun = new Game1();
-        oyun.RunOneFrame();
-        return oyun;
+        ExceptionDispatchInfo hata = null;
+        using var bitti = new ManualResetEventSlim();
+        Kuyruk.Add(() =>
+        {
+            try
+            {
+                Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("kizilcephe").FullName);
+                File.WriteAllText("ayarlar.json", ayarlar);
+                using var oyun = new Game1();
+                oyun.RunOneFrame();
+                test(oyun);
+            }
+            catch (Exception e) { hata = ExceptionDispatchInfo.Capture(e); }
+            bitti.Set();
+        });
+        bitti.Wait();
+        hata?.Throw();
     }
 
     internal static void Bekle(Game1 oyun, Func<bool> kosul)
@@ -30,76 +50,84 @@ public class OyunTestleri
     [Fact]
     public void AyarlarEksikDosyadanUygulanir()
     {
-        using var oyun = Oyun("""{"TamEkran":false,"GenelSes":50,"OyuncuAdi":"Deniz"}""");
-        Assert.False(((GraphicsDeviceManager)oyun.Services.GetService<IGraphicsDeviceManager>()).IsFullScreen);
-        Assert.Equal(0.4f, SoundEffect.MasterVolume, 3); // Efekt yazılmadı: 80 kalır
-        Assert.Equal(0.3f, MediaPlayer.Volume, 3);       // Muzik yazılmadı: 60 kalır
-        Assert.Contains("Deniz", oyun.Window.Title);
-        Assert.Equal("Deniz", oyun.Rapor.Oyuncu);
-        Assert.Equal("Bilgisayara karşı", oyun.Rapor.Mod);
+        Oyna("""{"TamEkran":false,"GenelSes":50,"OyuncuAdi":"Deniz"}""", oyun =>
+        {
+            Assert.False(((GraphicsDeviceManager)oyun.Services.GetService<IGraphicsDeviceManager>()).IsFullScreen);
+            Assert.Equal(0.4f, SoundEffect.MasterVolume, 3); // Efekt yazılmadı: 80 kalır
+            Assert.Equal(0.3f, MediaPlayer.Volume, 3);       // Muzik yazılmadı: 60 kalır
+            Assert.Contains("Deniz", oyun.Window.Title);
+            Assert.Equal("Deniz", oyun.Rapor.Oyuncu);
+            Assert.Equal("Bilgisayara karşı", oyun.Rapor.Mod);
+        });
     }
 
     [Fact]
     public void YurumeEmriEngelinEtrafindanGider()
     {
-        using var oyun = Oyun("""{"TamEkran":false}""");
-        oyun.Varliklar.RemoveAll(v => v.Takim == Takim.Mavi); // yolda kimse saldırmasın
-        var tank = oyun.Varliklar[0];
-        var orta = new Vector2(640, 360); // ortadaki engel
-        tank.Konum = orta - new Vector2(220, 0);
-        oyun.SolTik(tank.Konum);
-        oyun.SagTik(orta + new Vector2(220, 0));
-        Assert.Same(tank, oyun.Secili);
-        Assert.False(oyun.Yol.GorusVar(tank.Konum, orta + new Vector2(220, 0)));
-        Assert.True(tank.Yol.Count > 1);
-        Assert.DoesNotContain(tank.Yol, oyun.Yol.Kapali);
-        Bekle(oyun, () => tank.Yol.Count == 0);
-        Assert.Equal(orta + new Vector2(220, 0), tank.Konum);
+        Oyna("""{"TamEkran":false}""", oyun =>
+        {
+            oyun.Varliklar.RemoveAll(v => v.Takim == Takim.Mavi); // yolda kimse saldırmasın
+            var tank = oyun.Varliklar[0];
+            var hedef = new Vector2(860, 360);  // ortadaki engelin öte yanı
+            tank.Konum = new Vector2(420, 360);
+            oyun.SolTik(tank.Konum);
+            oyun.SagTik(hedef);
+            Assert.Same(tank, oyun.Secili);
+            Assert.False(oyun.Yol.GorusVar(tank.Konum, hedef));
+            Assert.True(tank.Yol.Count > 1);
+            Assert.DoesNotContain(tank.Yol, oyun.Yol.Kapali);
+            Bekle(oyun, () => tank.Yol.Count == 0);
+            Assert.Equal(hedef, tank.Konum);
+        });
     }
 
     [Fact]
     public void SaldiriOldururEnkazVeSayilarKalir()
     {
-        using var oyun = Oyun("""{"TamEkran":false}""");
-        var tank = oyun.Varliklar[0];
-        var dusman = oyun.Varliklar.First(v => v.Takim == Takim.Mavi);
-        tank.Konum = new Vector2(200, 60);
-        dusman.Konum = new Vector2(500, 60); // menzil dışında: önce yaklaşır
-        dusman.Can = 20;                      // tek atış
-        oyun.SolTik(tank.Konum);
-        oyun.SagTik(dusman.Konum);
-        Bekle(oyun, () => !oyun.Varliklar.Contains(dusman));
-        Assert.Equal(dusman.Konum, Assert.Single(oyun.Enkazlar).Konum);
-        Assert.NotEmpty(oyun.Efektler);
-        Assert.Equal(1, oyun.Rapor.Sen.AtisSayisi);
-        Assert.Equal(20, oyun.Rapor.Sen.VerilenHasar);
-        Assert.Equal(1, oyun.Rapor.Sen.Oldurulen["Tank"]);
-        Assert.Equal(1, oyun.Rapor.YapayZekalar["Mavi"].Kaybedilen["Tank"]);
-        Assert.Equal(20, oyun.Rapor.YapayZekalar["Mavi"].AlinanHasar);
-        Assert.Equal("devam ediyor", oyun.Rapor.Sonuc);
+        Oyna("""{"TamEkran":false}""", oyun =>
+        {
+            var tank = oyun.Varliklar[0];
+            var dusman = oyun.Varliklar.First(v => v.Takim == Takim.Mavi);
+            tank.Konum = new Vector2(200, 60);
+            dusman.Konum = new Vector2(500, 60); // menzil dışında: önce yaklaşır
+            dusman.Can = 20;                      // tek atış
+            oyun.SolTik(tank.Konum);
+            oyun.SagTik(dusman.Konum);
+            Bekle(oyun, () => !oyun.Varliklar.Contains(dusman));
+            Assert.Equal(dusman.Konum, Assert.Single(oyun.Enkazlar).Konum);
+            Assert.NotEmpty(oyun.Efektler);
+            Assert.Equal(1, oyun.Rapor.Sen.AtisSayisi);
+            Assert.Equal(20, oyun.Rapor.Sen.VerilenHasar);
+            Assert.Equal(1, oyun.Rapor.Sen.Oldurulen["Tank"]);
+            Assert.Equal(1, oyun.Rapor.YapayZekalar["Mavi"].Kaybedilen["Tank"]);
+            Assert.Equal(20, oyun.Rapor.YapayZekalar["Mavi"].AlinanHasar);
+            Assert.Equal("devam ediyor", oyun.Rapor.Sonuc);
+        });
     }
 
     [Fact]
     public void FuzeSonDusmaniVururRaporYazilir()
     {
-        using var oyun = Oyun("""{"TamEkran":false,"OyuncuAdi":"Deniz"}""");
-        var fuzeci = oyun.Varliklar.First(v => v.Tur == BirimTuru.Fuzeci);
-        var dusman = oyun.Varliklar.Last();
-        oyun.Varliklar.RemoveAll(v => v.Takim == Takim.Mavi && v != dusman);
-        dusman.Can = 35; // tek füze
-        oyun.SolTik(fuzeci.Konum);
-        oyun.SagTik(dusman.Konum);
-        Bekle(oyun, () => oyun.Dumanlar.Count > 0);
-        var fuze = Assert.Single(oyun.Fuzeler);
-        Assert.Same(dusman, fuze.HedefVarlik);
-        Bekle(oyun, () => oyun.Rapor.Sonuc != "devam ediyor");
-        var okunan = JsonSerializer.Deserialize<MacIstatistik>(File.ReadAllText(Directory.GetFiles("raporlar").Single()));
-        Assert.Equal("Kazandın", okunan.Sonuc);
-        Assert.Equal("Deniz", okunan.Oyuncu);
-        Assert.Equal(1, okunan.Sen.FuzeSayisi);
-        Assert.Equal(1, okunan.Sen.Oldurulen["Fuzeci"]);
-        Assert.Equal(1, okunan.YapayZekalar["Mavi"].Kaybedilen["Fuzeci"]);
-        Assert.True(okunan.SureSn > 1);
+        Oyna("""{"TamEkran":false,"OyuncuAdi":"Deniz"}""", oyun =>
+        {
+            var fuzeci = oyun.Varliklar.First(v => v.Tur == BirimTuru.Fuzeci);
+            var dusman = oyun.Varliklar.Last();
+            oyun.Varliklar.RemoveAll(v => v.Takim == Takim.Mavi && v != dusman);
+            dusman.Can = 35; // tek füze
+            oyun.SolTik(fuzeci.Konum);
+            oyun.SagTik(dusman.Konum);
+            Bekle(oyun, () => oyun.Dumanlar.Count > 0);
+            var fuze = Assert.Single(oyun.Fuzeler);
+            Assert.Same(dusman, fuze.HedefVarlik);
+            Bekle(oyun, () => oyun.Rapor.Sonuc != "devam ediyor");
+            var okunan = JsonSerializer.Deserialize<MacIstatistik>(File.ReadAllText(Directory.GetFiles("raporlar").Single()));
+            Assert.Equal("Kazandın", okunan.Sonuc);
+            Assert.Equal("Deniz", okunan.Oyuncu);
+            Assert.Equal(1, okunan.Sen.FuzeSayisi);
+            Assert.Equal(1, okunan.Sen.Oldurulen["Fuzeci"]);
+            Assert.Equal(1, okunan.YapayZekalar["Mavi"].Kaybedilen["Fuzeci"]);
+            Assert.True(okunan.SureSn > 1);
+        });
     }
 }
 
