@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -152,7 +153,7 @@ class Kurulum : Form
                     .GetManifestResourceStream("oyun.zip"))
                 using (var arsiv = new ZipArchive(kaynak, ZipArchiveMode.Read))
                 {
-                    int sayac = 0, toplam = arsiv.Entries.Count;
+                    int sayac = 0, toplam = arsiv.Entries.Count(e => !e.FullName.EndsWith("/"));
                     foreach (var dosya in arsiv.Entries)
                     {
                         string hedefDosya = Path.Combine(hedef,
@@ -224,7 +225,7 @@ class Kurulum : Form
         // Sizes are summed after Kaldir.exe is written, so it is counted too.
         foreach (var f in new DirectoryInfo(hedef)
                 .GetFiles("*", SearchOption.AllDirectories))
-            boyut += f.Length / 1024;
+            boyut += f.Length;
         // Writing under the current user needs no elevation. CreateSubKey opens the key if it
         // already exists, so a reinstall overwrites the values.
         var anahtar = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
@@ -239,7 +240,7 @@ class Kurulum : Form
             anahtar.SetValue("InstallLocation", hedef);
             // The path is quoted because the install folder may contain spaces.
             anahtar.SetValue("UninstallString", "\"" + kaldir + "\"");
-            anahtar.SetValue("EstimatedSize", (int)boyut, Microsoft.Win32.RegistryValueKind.DWord);
+            anahtar.SetValue("EstimatedSize", (int)(boyut / 1024), Microsoft.Win32.RegistryValueKind.DWord);
             anahtar.SetValue("NoModify", 1, Microsoft.Win32.RegistryValueKind.DWord);
             anahtar.SetValue("NoRepair", 1, Microsoft.Win32.RegistryValueKind.DWord);
         }

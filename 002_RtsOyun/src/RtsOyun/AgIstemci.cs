@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
@@ -19,6 +20,8 @@ public class AgIstemci
     /// Allows one SendAsync at a time, since a WebSocket accepts only one pending send.
     /// </summary>
     private readonly SemaphoreSlim _gonderKilidi = new SemaphoreSlim(1, 1);
+    // Gönderilecek mesajlar, Gonder'e verildikleri sırayla.
+    private readonly ConcurrentQueue<byte[]> _giden = new ConcurrentQueue<byte[]>();
 
     /// <summary>
     /// Volatile because the reader thread writes these while the game loop reads them.
@@ -48,7 +51,7 @@ public class AgIstemci
     private async Task OkumaDongusu()
     {
         var tampon = new byte[16384];
-        var sb = new StringBuilder();
+        var mesaj = new MemoryStream();
         try
         {
             while (_ws.State == WebSocketState.Open)
@@ -56,17 +59,17 @@ public class AgIstemci
                 WebSocketReceiveResult sonuc = await _ws.ReceiveAsync(tampon, CancellationToken.None);
                 if (sonuc.MessageType == WebSocketMessageType.Close) break;
                 // Fragments accumulate until EndOfMessage.
-                sb.Append(Encoding.UTF8.GetString(tampon, 0, sonuc.Count));
+                mesaj.Write(tampon, 0, sonuc.Count);
                 if (sonuc.EndOfMessage)
                 {
                     try
                     {
                         // Only JSON objects are queued; arrays and bare values are dropped.
-                        if (JsonNode.Parse(sb.ToString()) is JsonObject nesne)
+                        if (JsonNode.Parse(Encoding.UTF8.GetString(mesaj.ToArray())) is JsonObject nesne)
                             _gelen.Enqueue(nesne);
                     }
                     catch { /* bozuk satır atlanır */ }
-                    sb.Clear();
+                    mesaj.SetLength(0);
                 }
             }
         }
@@ -86,14 +89,16 @@ public class AgIstemci
     {
         // Messages sent before connecting or after Kapat are dropped.
         if (!Bagli) return;
-        var veri = Encoding.UTF8.GetBytes(System.Text.Json.JsonSerializer.Serialize(mesaj));
+        _giden.Enqueue(Encoding.UTF8.GetBytes(System.Text.Json.JsonSerializer.Serialize(mesaj)));
         // Ağ gecikmesi oyun döngüsünü ASLA bekletmesin: gönderim ayrı iş
-        // parçacığında, SendAsync bittikten sonra bir sonraki mesaj gider.
+        // parçacığında, SendAsync bittikten sonra bir sonraki mesaj gider. Görevler
+        // sırasız başlayabilir; her biri kilidi alınca kuyruğun başındakini gönderir.
         Task.Run(async () =>
         {
             await _gonderKilidi.WaitAsync();
             try
             {
+                _giden.TryDequeue(out var veri);
                 // Rechecked under the lock; the socket may close while waiting.
                 if (_ws.State == WebSocketState.Open)
                     await _ws.SendAsync(veri, WebSocketMessageType.Text, true, CancellationToken.None);
