@@ -228,9 +228,8 @@ class Kurulum : Form
             boyut += f.Length;
         // Writing under the current user needs no elevation. CreateSubKey opens the key if it
         // already exists, so a reinstall overwrites the values.
-        var anahtar = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
-            @"Software\Microsoft\Windows\CurrentVersion\Uninstall\RtsOyun");
-        using (anahtar)
+        using (var anahtar = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
+            @"Software\Microsoft\Windows\CurrentVersion\Uninstall\RtsOyun"))
         {
             anahtar.SetValue("DisplayName", "KIZIL CEPHE");
             // ",0" picks the first icon inside the executable.

@@ -89,7 +89,7 @@ public class AgIstemci
     {
         // Messages sent before connecting or after Kapat are dropped.
         if (!Bagli) return;
-        _giden.Enqueue(Encoding.UTF8.GetBytes(System.Text.Json.JsonSerializer.Serialize(mesaj)));
+        _giden.Enqueue(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(mesaj)));
         // Ağ gecikmesi oyun döngüsünü ASLA bekletmesin: gönderim ayrı iş
         // parçacığında, SendAsync bittikten sonra bir sonraki mesaj gider. Görevler
         // sırasız başlayabilir; her biri kilidi alınca kuyruğun başındakini gönderir.

@@ -185,7 +185,7 @@ public class YolBulucu
         return yol;
     }
 
-    public Vector2? EnYakinAcik(Vector2 p) { var (x, y) = AcikHucre(p); return x < 0 ? null : (Vector2?)HucreMerkezi(x, y); }
+    public Vector2? EnYakinAcik(Vector2 p) { var (x, y) = AcikHucre(p); return x < 0 ? null : HucreMerkezi(x, y); }
     /// <summary>Yarıçap 20'ye kadar halka halka arar; bulunamazsa (-1, -1).</summary>
     (int, int) AcikHucre(Vector2 p)
     {
