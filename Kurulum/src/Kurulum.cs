@@ -251,12 +251,12 @@ class Kurulum : Form
         // Late binding through the ProgID avoids a compile-time COM reference.
         Type tip = Type.GetTypeFromProgID("WScript.Shell");
         object kabuk = Activator.CreateInstance(tip);
-        object yol = tip.InvokeMember("CreateShortcut",
+        object kisayol = tip.InvokeMember("CreateShortcut",
             BindingFlags.InvokeMethod, null, kabuk, new object[] { lnk });
-        Type t = yol.GetType();
-        t.InvokeMember("TargetPath", BindingFlags.SetProperty, null, yol, new object[] { hedefExe });
-        t.InvokeMember("WorkingDirectory", BindingFlags.SetProperty, null, yol, new object[] { klasor });
-        t.InvokeMember("IconLocation", BindingFlags.SetProperty, null, yol, new object[] { hedefExe + ",0" });
-        t.InvokeMember("Save", BindingFlags.InvokeMethod, null, yol, null);
+        Type t = kisayol.GetType();
+        t.InvokeMember("TargetPath", BindingFlags.SetProperty, null, kisayol, new object[] { hedefExe });
+        t.InvokeMember("WorkingDirectory", BindingFlags.SetProperty, null, kisayol, new object[] { klasor });
+        t.InvokeMember("IconLocation", BindingFlags.SetProperty, null, kisayol, new object[] { hedefExe + ",0" });
+        t.InvokeMember("Save", BindingFlags.InvokeMethod, null, kisayol, null);
     }
 }

@@ -127,10 +127,10 @@ public class YolBulucu
         {
             // Hedef başka bölgedeyse başlangıç bölgesinin hedefe en yakın hücresine git.
             var bolge = BolgeNo(ax, ay);
-            int nx = -1, ny = -1; float bes = float.MaxValue;
+            int nx = -1, ny = -1; float enKisa = float.MaxValue;
             // _bolge is non-null here because BolgeNo just computed it.
             for (int bx = 0; bx < En; bx++) for (int by = 0; by < Boy; by++) if (_bolge[bx, by] == bolge)
-            { var bu = (bx - tx0) * (bx - tx0) + (by - ty0) * (by - ty0); if (bu < bes) { bes = bu; nx = bx; ny = by; } }
+            { var bu = (bx - tx0) * (bx - tx0) + (by - ty0) * (by - ty0); if (bu < enKisa) { enKisa = bu; nx = bx; ny = by; } }
             if (nx < 0) return null;
             tx0 = nx; ty0 = ny; hedef = HucreMerkezi(nx, ny);
         }
